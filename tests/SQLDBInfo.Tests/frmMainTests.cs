@@ -94,6 +94,26 @@ namespace BELSATEC.Tools.SQLDBInfo.Tests
 		}
 
 		[Fact]
+		public void ExtractDBInfo_WithTheBuiltInStylesheetWritesTheHtmlReport()
+		{
+			string Output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".htm");
+			Ui.Get<TextBox>(Main, "txtSourceDBConn").Text = StandIn.ConnectionString("Sales");
+			Ui.Get<ComboBox>(Main, "cboOutputSettings").SelectedIndex = 1;
+			Ui.Get<TextBox>(Main, "txtOutputFile").Text = Output;
+			string Said = null;
+			Ui.Answer(() => Ui.Click(Main, "btnExtractDBInfo_Click"),
+				DoneBox => { Said = DoneBox.Text; DoneBox.DialogResult = DialogResult.No; });
+			Assert.Equal("SQLDBInfo", Said);
+			string Html = File.ReadAllText(Output);
+			File.Delete(Output);
+			Assert.Contains("<h1>Database Sales</h1>", Html);
+			Assert.Contains("<h3>Orders</h3>", Html);
+			Assert.Contains("<td>CustomerName</td><td>varchar (50)</td>", Html);
+			Assert.Contains("<td>PK_Orders</td><td>clustered, unique, primary key located on PRIMARY</td>", Html);
+			Assert.DoesNotContain("<h2>Routines</h2>", Html);
+		}
+
+		[Fact]
 		public void HelpMenu_OpensOneFormInAboutAndInInstructionsMode()
 		{
 			string About = null, Instructions = null;
