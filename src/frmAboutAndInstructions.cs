@@ -35,7 +35,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 			this.groupBox1.Location = new System.Drawing.Point(8, 8);
 			this.groupBox1.Name = "groupBox1";
 			this.groupBox1.Size = new System.Drawing.Size(464, 280);
-			this.groupBox1.TabIndex = 0;
+			this.groupBox1.TabIndex = 1;
 			this.groupBox1.TabStop = false;
 			// 
 			// txtInfo
@@ -56,7 +56,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 			this.btnClose.Location = new System.Drawing.Point(400, 296);
 			this.btnClose.Name = "btnClose";
 			this.btnClose.Size = new System.Drawing.Size(72, 23);
-			this.btnClose.TabIndex = 1;
+			this.btnClose.TabIndex = 0;
 			this.btnClose.Text = "Close";
 			this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
 			// 
