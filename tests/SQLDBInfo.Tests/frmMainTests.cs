@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -93,6 +94,32 @@ namespace BELSATEC.Tools.SQLDBInfo.Tests
 			}
 		}
 
+		/// <summary>Types a name into a file dialog and presses its Save or Open button.</summary>
+		static Action<Form> Choose(string FileName)
+		{
+			return Dialog =>
+			{
+				Dialog.Controls.OfType<ComboBox>().First(Box => Box.Text == "").Text = FileName;
+				Dialog.Controls.OfType<Button>().First(Pressed => Pressed.Text == "Save" || Pressed.Text == "Open").PerformClick();
+			};
+		}
+
+		[Fact]
+		public void BrowseButtons_FillTheirFieldsFromTheFileDialogUnlessCancelled()
+		{
+			string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+			Ui.Answer(() => Ui.Click(Main, "btnOutputBrowse_Click"), Choose(Path.Combine(Folder, "report.htm")));
+			Ui.Answer(() => Ui.Click(Main, "btnRawInfoXMLBrowse_Click"), Choose(Path.Combine(Folder, "raw.xml")));
+			string XSLFile = Path.Combine(Folder, "my.xsl");
+			File.WriteAllText(XSLFile, "");
+			Ui.Answer(() => Ui.Click(Main, "btnXSLBrowse_Click"), Choose(XSLFile));
+			Directory.Delete(Folder, true);
+			Ui.Answer(() => Ui.Click(Main, "btnOutputBrowse_Click"), Dialog => Dialog.DialogResult = DialogResult.Cancel);
+			Assert.Equal(Path.Combine(Folder, "report.htm"), Ui.Get<TextBox>(Main, "txtOutputFile").Text);
+			Assert.Equal(Path.Combine(Folder, "raw.xml"), Ui.Get<TextBox>(Main, "txtRawInfoXMLFile").Text);
+			Assert.Equal(XSLFile, Ui.Get<TextBox>(Main, "txtXSLFile").Text);
+		}
+
 		[Fact]
 		public void ExtractDBInfo_WithTheBuiltInStylesheetWritesTheHtmlReport()
 		{
@@ -111,6 +138,19 @@ namespace BELSATEC.Tools.SQLDBInfo.Tests
 			Assert.Contains("<td>CustomerName</td><td>varchar (50)</td>", Html);
 			Assert.Contains("<td>PK_Orders</td><td>clustered, unique, primary key located on PRIMARY</td>", Html);
 			Assert.DoesNotContain("<h2>Routines</h2>", Html);
+		}
+
+		[Fact]
+		public void ExitButtonAndMenu_CloseTheWindow()
+		{
+			Ui.Click(Main, "btnExit_Click");
+			Assert.True(Main.IsDisposed);
+			using (frmMain Other = new frmMain())
+			{
+				Other.Show();
+				Ui.Click(Other, "mnuFile_Exit_Click");
+				Assert.True(Other.IsDisposed);
+			}
 		}
 
 		[Fact]
