@@ -34,7 +34,7 @@ namespace SqlServerStandIn
 			string Batch = Regex.Replace(Sql, @"\s+", " ").Trim();
 			Match HelpIndex = Regex.Match(Batch, @"^EXEC sp_helpindex '((?:[^']|'')*)'$", RegexOptions.IgnoreCase);
 			if (HelpIndex.Success) return Indexes(HelpIndex.Groups[1].Value.Replace("''", "'"));
-			if (Batch.Contains("FROM sysfiles SF")) return SysFiles();
+			if (Batch.Contains("FROM sysfiles SF")) return SysFiles(Batch);
 			if (Batch.Contains("FROM systypes UDT")) return UserDataTypes();
 			if (Batch.Contains("master.dbo.spt_values")) return TableSizes();
 			if (Batch.Contains("sysproperties.value as TableDescription FROM sysobjects")) return Result("TableName,TableDescription", Tables().Select(t => new object[] { Text(t, "Name"), Text(t, "Description") }));
@@ -48,8 +48,12 @@ namespace SqlServerStandIn
 			throw new ServerError(50000, "The SQL Server stand-in does not know this batch: " + Batch);
 		}
 
-		DataTable SysFiles()
+		DataTable SysFiles(string Batch)
 		{
+			// CASE takes the type of its highest-precedence result: beside an int THEN -1, a limited
+			// size's "... KB" text is converted to int, which fails as SQL Server's error 245 does.
+			DataRow Limited = Rows("File").FirstOrDefault(f => Number(f, "MaxSize") != -1);
+			if (Batch.Contains("WHEN -1 THEN -1 ") && Limited != null) throw new ServerError(245, "Conversion failed when converting the varchar value '" + Number(Limited, "MaxSize") * 8 + " KB' to data type int.");
 			// A file outside any filegroup (the log) gets a NULL FileGroup, as the LEFT OUTER JOIN gives.
 			return Result("SysFile,FileGroup,Size,MaxSize,Growth,FileName", Rows("File").Select(f => new object[] {
 				Text(f, "Name").TrimEnd(), Text(f, "FileGroup"), Number(f, "Size") * 8 + " KB",
