@@ -16,10 +16,10 @@ namespace BELSATEC.Tools.SQLDBInfo
 	{
 		/// <summary>
 		/// sysfiles sizes count 8 KB pages, so a size of 128 shows as "1024 KB". A MaxSize of -1 is
-		/// passed through as it is. When status bit 0x100000 is set, growth is shown as a
+		/// passed through as the text '-1'. When status bit 0x100000 is set, growth is shown as a
 		/// percentage instead of a page count.
 		/// </summary>
-		const string SysFilesStr = " SELECT RTRIM(SF.name) AS SysFile, SFG.groupname AS FileGroup, LTRIM(STR(SF.size * 8) + ' KB') AS Size,  CASE SF.maxsize WHEN -1 THEN -1 ELSE LTRIM(STR(SF.maxsize * 8) + ' KB') END AS MaxSize,   CASE (SF.status & 0x100000) WHEN 0 THEN LTRIM(STR(SF.growth * 8) + ' KB')   ELSE LTRIM(STR(SF.growth) + '%') END AS Growth, RTRIM(SF.filename) AS FileName   FROM sysfiles SF LEFT OUTER JOIN sysfilegroups SFG ON SF.groupid = SFG.groupid ";
+		const string SysFilesStr = " SELECT RTRIM(SF.name) AS SysFile, SFG.groupname AS FileGroup, LTRIM(STR(SF.size * 8) + ' KB') AS Size,  CASE SF.maxsize WHEN -1 THEN '-1' ELSE LTRIM(STR(SF.maxsize * 8) + ' KB') END AS MaxSize,   CASE (SF.status & 0x100000) WHEN 0 THEN LTRIM(STR(SF.growth * 8) + ' KB')   ELSE LTRIM(STR(SF.growth) + '%') END AS Growth, RTRIM(SF.filename) AS FileName   FROM sysfiles SF LEFT OUTER JOIN sysfilegroups SFG ON SF.groupid = SFG.groupid ";
 
 		// Tables
 		const string TableBasicInfoSQLStr = "SELECT sysobjects.name AS TableName, sysproperties.value as TableDescription FROM sysobjects LEFT OUTER JOIN sysproperties ON sysobjects.id = sysproperties.id AND sysproperties.type = 3 WHERE sysobjects.xtype = 'U' AND LEFT(sysobjects.name,2) <> 'dt' ORDER BY sysobjects.name";
