@@ -76,12 +76,12 @@ namespace BELSATEC.Tools.SQLDBInfo
 				XslTransform Transform = new XslTransform();
 				Transform.Load(XSLFilename);
 				XmlTextWriter TFWriter = new XmlTextWriter(OutputFilename,Encoding.UTF8);
-				Transform.Transform(xmlDBInfo,null,TFWriter,null);
-				TFWriter.Close(); 
+				try { Transform.Transform(xmlDBInfo,null,TFWriter,null); }
+				finally { TFWriter.Close(); }
 			}
 			catch (Exception e)
 			{
-				throw new System.Exception( e.Message); 
+				throw new System.Exception( e.Message, e); 
 			}
 		}
 
@@ -197,10 +197,10 @@ namespace BELSATEC.Tools.SQLDBInfo
 			}
 			catch (Exception e)
 			{
-				// Only the message is passed on; the original exception type and stack trace are
-				// dropped.
-				throw new System.Exception(e.Message); 
+				// The message is passed on, with the original exception as the inner one.
+				throw new System.Exception(e.Message, e); 
 			}
+			finally { DBConn.Close(); }
 
 			return dsDBInfo;
 		}
@@ -216,7 +216,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		}
 		/// <summary>
 		/// Returns the text after "TokenName=" up to the next ';' or the end of the string. For
-		/// example, "Server=x;Initial Catalog=Sales" gives "Sales". The match is case- and
+		/// example, "Server=x;Initial Catalog=Sales" gives "Sales". The match ignores case but is
 		/// space-sensitive.
 		/// </summary>
 		public static string GetTokenValue ( string SourceStr, string TokenName )
@@ -226,7 +226,10 @@ namespace BELSATEC.Tools.SQLDBInfo
 			try
 			{
 				string Temp = TokenName + "=";
-				int iFrom = SourceStr.IndexOf(Temp) + Temp.Length;
+				int iFrom = SourceStr.IndexOf(Temp, StringComparison.OrdinalIgnoreCase);
+				// A missing entry gives an empty value.
+				if ( iFrom < 0 ) { return Result; }
+				iFrom += Temp.Length;
 				int iTo = SourceStr.IndexOf(";",iFrom);
 				// The last entry may have no trailing ';', in which case the value runs to the end
 				// of the string.
