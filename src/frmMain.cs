@@ -430,19 +430,20 @@ namespace BELSATEC.Tools.SQLDBInfo
 
 				// An empty raw-info path is passed when the checkbox is off, even if the text box
 				// still holds a filename.
-				SQLDBInfo.GetDBInfo(txtSourceDBConn.Text.ToString(), (chkSaveRawXMLInfo.Checked ? txtRawInfoXMLFile.Text : ""), XSLFile, txtOutputFile.Text, bGetDetailed, bGetDBRoutines);
-				
-				// The temp stylesheet is deleted only once GetDBInfo returns. If GetDBInfo throws,
-				// control jumps to the outer catch and the temp file stays behind.
-				if (bDelXSLFile) 
+				try { SQLDBInfo.GetDBInfo(txtSourceDBConn.Text.ToString(), (chkSaveRawXMLInfo.Checked ? txtRawInfoXMLFile.Text : ""), XSLFile, txtOutputFile.Text, bGetDetailed, bGetDBRoutines); }
+				finally
 				{
-					try
+					// The temp stylesheet is deleted once GetDBInfo returns or throws.
+					if (bDelXSLFile) 
 					{
-						// A failed delete is ignored so that a report that was already written is
-						// still reported as done.
-						File.Delete(XSLFile);
+						try
+						{
+							// A failed delete is ignored so that a report that was already written is
+							// still reported as done.
+							File.Delete(XSLFile);
+						}
+						catch( System.Exception ) {}
 					}
-					catch( System.Exception ) {}
 				}
 				
 				if (MessageBox.Show("Completed saving DB information to " + txtOutputFile.Text + "\n\nWould you like to open output on your browser?", "SQLDBInfo", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) 
