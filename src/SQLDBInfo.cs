@@ -146,7 +146,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 						// Doubling single quotes keeps a name that contains an apostrophe inside
 						// the string literal.
 						string SQLStr = "EXEC sp_helpindex '" + TableName.Replace("'", "''") + "'";
-						string TempTableName = "Index_" + TableName.ToString();
+						string TempTableName = "Index_" + TableName;
 						DAInfo.SelectCommand.CommandText = SQLStr;
 						DAInfo.Fill(dsTemp,TempTableName);
 

@@ -430,7 +430,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 
 				// An empty raw-info path is passed when the checkbox is off, even if the text box
 				// still holds a filename.
-				try { SQLDBInfo.GetDBInfo(txtSourceDBConn.Text.ToString(), (chkSaveRawXMLInfo.Checked ? txtRawInfoXMLFile.Text : ""), XSLFile, txtOutputFile.Text, bGetDetailed, bGetDBRoutines); }
+				try { SQLDBInfo.GetDBInfo(txtSourceDBConn.Text, (chkSaveRawXMLInfo.Checked ? txtRawInfoXMLFile.Text : ""), XSLFile, txtOutputFile.Text, bGetDetailed, bGetDBRoutines); }
 				finally
 				{
 					// The temp stylesheet is deleted once GetDBInfo returns or throws.
@@ -501,7 +501,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		
 			if(dlg.ShowDialog() == DialogResult.OK)
 			{
-				return dlg.FileName.ToString();
+				return dlg.FileName;
 			}
 			else
 				return "";
@@ -516,7 +516,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		
 			if(dlg.ShowDialog() == DialogResult.OK)
 			{
-				return dlg.FileName.ToString();
+				return dlg.FileName;
 			}
 			else
 				return "";
@@ -681,13 +681,13 @@ namespace BELSATEC.Tools.SQLDBInfo
 				tblRow = tblSettings.NewRow();
 				tblRow.ItemArray = new object[] {
 										SettingsName,
-										txtSourceDBConn.Text.ToString(),
+										txtSourceDBConn.Text,
 										cboOutputSettings.Text,
 										(chkSaveRawXMLInfo.Checked ? "Yes" : "No"),
 										(chkUseCustomXSL.Checked ? "Yes" : "No"),
-										txtRawInfoXMLFile.Text.ToString(),
-										txtXSLFile.Text.ToString(),
-										txtOutputFile.Text.ToString()
+										txtRawInfoXMLFile.Text,
+										txtXSLFile.Text,
+										txtOutputFile.Text
 										};
 				tblSettings.Rows.Add(tblRow);
 

@@ -99,7 +99,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		/// </summary>
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
-			if ( txtSettingsName.Text.ToString().Length == 0 ) 
+			if ( txtSettingsName.Text.Length == 0 ) 
 			{ 
 				System.Windows.Forms.MessageBox.Show("Settings name is empty."); 
 				return;
@@ -113,7 +113,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		/// </summary>
 		public string GetSettingsName()
 		{
-			string Result = txtSettingsName.Text.ToString();
+			string Result = txtSettingsName.Text;
 			return Result;
 		}
 	}
