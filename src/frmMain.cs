@@ -420,11 +420,9 @@ namespace BELSATEC.Tools.SQLDBInfo
 					// is copied to a temp file because GetDBInfo takes a stylesheet path, not its
 					// text.
 					string XSLStr = GetFromResources("BELSATEC.Tools.SQLDBInfo.DBInfoStyle.xsl");
-					string TempFileName;
 
-					TempFileName = Path.GetTempFileName();
-					Tools.WriteFile(TempFileName, XSLStr);
-					XSLFile = TempFileName;
+					XSLFile = Path.GetTempFileName();
+					Tools.WriteFile(XSLFile, XSLStr);
 					bDelXSLFile = true;
 				}
 

@@ -113,8 +113,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		/// </summary>
 		public string GetSettingsName()
 		{
-			string Result = txtSettingsName.Text;
-			return Result;
+			return txtSettingsName.Text;
 		}
 	}
 }
