@@ -89,7 +89,7 @@ namespace BELSATEC.Tools.SQLDBInfo
 		/// All reads share one open connection and one adapter whose command text changes before
 		/// each Fill. The table names given to Fill become the element names the stylesheet sees.
 		/// </summary>
-		private static DataSet ReadDBInfo(string SQLConnStr, bool IncludeDetails, bool IncludeCodes, bool LogACtivities )
+		private static DataSet ReadDBInfo(string SQLConnStr, bool IncludeDetails, bool IncludeCodes, bool LogActivities )
 		{
 			SqlConnection DBConn = new SqlConnection(SQLConnStr);
 
